@@ -1,0 +1,53 @@
+using System;
+using TORBETOR.CNext.Agent.BusMessage.Interfaces;
+using TORBETOR.CNext.Agent.BusMessage.Model;
+using TORBETOR.CNext.Agent.IoTClient;
+using TORBETOR.Logging;
+using TORBETOR.Utility.Web.Model;
+using Newtonsoft.Json;
+
+namespace TORBETOR.CNext.Agent.BusMessage.Receiver
+{
+    /// <summary>
+    /// Routes account-list replies to the waiting account sender, found by request id.
+    /// </summary>
+    public class AccountMessageReceiver: IAccountMessageReceiver
+    {
+        private readonly ILogger _log;
+        private readonly IMessageSenderFactory _messageSenderFactory;
+
+        public AccountMessageReceiver(ILoggerProvider loggerProvider, IMessageSenderFactory messageSenderFactory)
+        {
+            _log = loggerProvider.GetLogger(typeof(AccountMessageReceiver));
+            _messageSenderFactory = messageSenderFactory;
+        }
+
+        public void Process(Guid? requestId, string message)
+        {
+            _log.Debug($"Message received : {message}");
+
+            // The cast throws if the request id maps to a sender of another kind.
+            var accountMessageSender = (IAccountMessageSender)_messageSenderFactory.Find(requestId);
+
+            var commonMessage = JsonConvert.DeserializeObject<Message>(message);
+            switch (commonMessage.Type)
+            {
+                case "error":
+                    var errorMessage = JsonConvert.DeserializeObject<ErrorMessageResponse>(message);
+                    // Error replies always map to unauthorized; the error code in the body is
+                    // dropped.
+                    accountMessageSender.NotifyError(ErrorCode.unauthorized, errorMessage.Message);
+                    break;
+
+                case "accountResponse":
+                    var accountsMessage = JsonConvert.DeserializeObject<AccountsMessageResponse>(message);
+                    accountMessageSender.AddAccount(accountsMessage);
+                    break;
+
+                default:
+                    // Unknown types throw without notifying the waiting sender.
+                    throw new Exception($"The @type {commonMessage.Type} is not supported.");
+            }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace TORBETOR.CNext.Agent.DataLayerEF.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+	using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class JobMonitoringMessage : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(JobMonitoringMessage));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201704121314133_JobMonitoringMessage"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}
