@@ -1,6 +1,6 @@
 using TORBETOR.Logging;
 using TORBETOR.Utility;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.ServiceProcess;
 using Microsoft.Owin.Hosting;

@@ -24,11 +24,15 @@ using TORBETOR.Monitoring.Common.Action.Client;
 using TORBETOR.Utility;
 using TORBETOR.Utility.Licensing;
 using TORBETOR.Utility.Validation;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Extension;
+using Unity.Injection;
+using Unity.Lifetime;
 using System;
 using System.Collections.Generic;
 using NLog;
 using TORBETOR.CNext.Agent.RestApi;
+using EndpointRequest = TORBETOR.CNext.Agent.Dto.Common.EndpointRequest;
 
 namespace TORBETOR.CNext.Agent
 {

@@ -77,9 +77,9 @@ namespace TORBETOR.CNext.Agent.Mapper
                     .ForMember(
                         dest => dest.Fields,
                         opt => opt.MapFrom(src => AddIndex(MapV0MessageRequestToFields(src))))
-                    .ForMember(dest => dest.Scope, opt => opt.UseValue(Scope.JOB))
-                    .ForMember(dest => dest.Type, opt => opt.UseValue("task"))
-                    .ForMember(dest => dest.ParentType, opt => opt.UseValue("workflow"));
+                    .ForMember(dest => dest.Scope, opt => opt.MapFrom(src => Scope.Full))
+                    .ForMember(dest => dest.Type, opt => opt.MapFrom(src => "task"))
+                    .ForMember(dest => dest.ParentType, opt => opt.MapFrom(src => "workflow"));
                 cfg.CreateMap<Domain.Message, Proxy.Monitoring.v0.JobMonitoringMessageResponse>()
                     .ForMember(dest => dest.Metadata, x => x.MapFrom(src => MapFieldsToV0Metadata(src.Fields)))
                     .ForMember(dest => dest.JobId, x => x.MapFrom(src => GetValueFromFieldForV0<string>(src.Fields, "id")))

@@ -1,11 +1,14 @@
 using System;
 using System.Data.Entity;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using System.Threading.Tasks;
 using TORBETOR.CNext.Agent.BusMessage;
 using TORBETOR.CNext.Agent.BusMessage.Interfaces;
 using TORBETOR.CNext.Agent.DataLayer;
 using TORBETOR.CNext.Agent.DataLayerEF;
 using TORBETOR.CNext.Agent.IoTClient;
+using TORBETOR.CNext.Agent.Mapper;
 using TORBETOR.CNext.Agent.Properties;
 using TORBETOR.CNext.Agent.Proxy;
 using TORBETOR.CNext.Agent.Proxy.Monitoring.v1;
@@ -46,6 +49,7 @@ namespace TORBETOR.CNext.Agent.RestApi
         private readonly CancellationTokenSource _contextManagerCancellationTokenSource = new CancellationTokenSource();
         private readonly IApiUrlProvider _apiUrlProvider;
         private readonly ICertificateStore _certificateStore;
+        private static readonly TimeSpan ReconnectDelay = TimeSpan.FromSeconds(5);
 
         public Server(ILoggerProvider loggerProvider, IParameters parameters, IIotClient client, IMessageDispatcher messageDispatcher,
             IMessageManager<Domain.Message> messageManager, IMessageManager<Domain.Notification> notificationMessageManager, IMediaLocationServiceClient mediaLocationServiceClient,
@@ -65,6 +69,68 @@ namespace TORBETOR.CNext.Agent.RestApi
             _mediaLocationServiceContextUpdater = mediaLocationServiceContextUpdater;
             _apiUrlProvider = apiUrlProvider;
             _certificateStore = certificateStore;
+        }
+
+        /// <summary>
+        /// Prepares the database, settings and mappings, starts the four hosts, then sets the
+        /// background work going: the cloud reconnect, the heartbeat, the dequeue of stored
+        /// messages and notifications, and the media location context update.
+        /// </summary>
+        public void Start()
+        {
+            InitializeDatabase();
+            _parameters.Load();
+            new ServiceMapper().Configure();
+
+            _mediaLocationServiceClient.Host = _parameters.MlsHost;
+            _transferServiceClient.Host = _parameters.CtsHost;
+
+            if (_parameters.UseSecureProtocol)
+            {
+                _certificateStore.EnsureCertificateIsWellCreated(StoreName.My);
+            }
+
+            _ui = WebApp.Start<StartupUi>(_apiUrlProvider.GetUiUrl());
+            _uiApi = WebApp.Start<StartupUiApi>(_apiUrlProvider.GetUiApiUrl());
+            _proxyApi = WebApp.Start<StartupProxyApi>(_apiUrlProvider.GetProxyApiUrl());
+            _monitoringApi = WebApp.Start<StartupMonitoringApi>(_apiUrlProvider.GetMonitoringApiUrl());
+
+            StartLoop(() =>
+            {
+                if (!_client.IsConnected())
+                {
+                    _client.Connect();
+                }
+            }, ReconnectDelay, _reconnectCancellationTokenSource.Token);
+            StartLoop(_heartbeatMessageProcessor.ProcessHeartbeatMessage, _parameters.DelayBetweenHeartbeatMessages,
+                _processHeartbeatMessageCancellationTokenSource.Token);
+            StartLoop(_messageManager.Dequeue, _parameters.DelayBetweenMessageSentToTheCloud, _dequeueCancellationTokenSource.Token);
+            StartLoop(_notificationMessageManager.Dequeue, _parameters.DelayBetweenMessageSentToTheCloud, _dequeueCancellationTokenSource.Token);
+            StartLoop(_mediaLocationServiceContextUpdater.UpdateContext, ReconnectDelay, _contextManagerCancellationTokenSource.Token);
+        }
+
+        /// <summary>
+        /// Runs the work on its own thread until the token is cancelled, waiting the delay between
+        /// two runs; errors go through ErrorHandler and the loop goes on.
+        /// </summary>
+        private void StartLoop(Action work, TimeSpan delay, CancellationToken token)
+        {
+            Task.Factory.StartNew(() =>
+            {
+                while (!token.IsCancellationRequested)
+                {
+                    try
+                    {
+                        work();
+                    }
+                    catch (Exception e)
+                    {
+                        ErrorHandler(e);
+                    }
+
+                    token.WaitHandle.WaitOne(delay);
+                }
+            }, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         private void ErrorHandler(Exception e)
