@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using Owin;
 
@@ -19,10 +20,17 @@ namespace Microsoft.Owin.Hosting
         public static IDisposable Start<TStartup>(string url)
         {
             var app = new AppBuilder();
-            var startup = Activator.CreateInstance(typeof(TStartup));
             var configuration = typeof(TStartup).GetMethod("Configuration", BindingFlags.Public | BindingFlags.Instance, null, new[] { typeof(IAppBuilder) }, null)
                 ?? throw new MissingMethodException(typeof(TStartup).FullName, "Configuration(IAppBuilder)");
-            configuration.Invoke(startup, new object[] { app });
+            try
+            {
+                configuration.Invoke(Activator.CreateInstance(typeof(TStartup)), new object[] { app });
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+
             return new ListenerHost(url, app.Build());
         }
     }
