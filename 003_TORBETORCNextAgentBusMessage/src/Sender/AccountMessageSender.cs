@@ -70,16 +70,14 @@ namespace TORBETOR.CNext.Agent.BusMessage.Sender
                 return;
             }
 
-            // A missing IsProperlyLicensed value counts as false; any text other than "true" or
-            // "false" makes bool.Parse throw.
+            // A missing IsProperlyLicensed value in the reply reads as false.
             Accounts.AddRange(accounts.Accounts.Select(account => new Account
             {
                 Id = account.AccountId,
                 DisplayName = account.DisplayName,
                 EndDateValidity = account.EndDateValidity,
                 IsProperlyLicensed =
-                    account.IsProperlyLicensed != null &&
-                    bool.Parse(account.IsProperlyLicensed)
+                    account.IsProperlyLicensed
             }));
 
             WaitHandle.Set();
