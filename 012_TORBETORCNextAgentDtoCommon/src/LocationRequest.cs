@@ -1,19 +1,17 @@
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 
 namespace TORBETOR.CNext.Agent.Dto.Common
 {
     /// <summary>
     /// A location with its endpoints; T is the endpoint shape (request or stored response).
+    /// These DTOs are plain classes: on the wire (cloud messages, API, export files) each member
+    /// goes under its property name, as the messages' unnamed DataMembers do, and a subclass's
+    /// own members go along without attributes.
     /// </summary>
-    [DataContract]
     public class LocationRequest<T>
     {
-        [DataMember]
         public string Name { get; set; }
-        [DataMember]
         public string Subfolder { get; set; }
-        [DataMember]
         public List<T> Endpoints { get; set; }
     }
 }

@@ -19,7 +19,7 @@ namespace TORBETOR.CNext.Agent.BusMessage.Receiver.Action
                     return BuildUrlForXsquare(hostNameUrl);
                 
                 default:
-                    throw new ArgumentOutOfRangeException($"Cannot build url for application '{applicationName}'");
+                    throw new ArgumentOutOfRangeException(nameof(applicationName), $"Cannot build url for application '{applicationName}'");
             }
         }
 
