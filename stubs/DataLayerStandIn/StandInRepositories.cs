@@ -1,7 +1,7 @@
 // Stand-in for DataLayerEF's repositories over SQL Server (not installable here): the five
-// repositories of the DataLayer interfaces over a StandInUnitOfWork, following the EF ones rule
-// for rule; where those run SQL at once (CleanOldMessage, DeleteSentMessages) the store is changed
-// at once.
+// repositories of the DataLayer interfaces over a StandInUnitOfWork, with the rules of the EF
+// ones; where those run SQL at once (CleanOldMessage, DeleteSentMessages), the store is changed at
+// once.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
