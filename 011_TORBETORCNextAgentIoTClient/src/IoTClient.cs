@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using MQTTnet.Exceptions;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using TORBETOR.CNext.Agent.DataLayer;
 using TORBETOR.CNext.Agent.IoTClient.CustomException;
 using TORBETOR.Logging;
@@ -23,6 +24,15 @@ namespace TORBETOR.CNext.Agent.IoTClient
         private readonly IMqttOverWebSocketConnection _connection;
         private readonly IAesEncryptor _aesEncryptor;
         private readonly object _connectLock = new object();
+
+        /// <summary>
+        /// The cloud's JSON is camel-cased (the shadow service needs "state" and "reported");
+        /// names the models give explicitly, such as "@type", stay as they are.
+        /// </summary>
+        private static readonly JsonSerializerSettings CloudJson = new JsonSerializerSettings
+        {
+            ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() }
+        };
 
         public IoTClient(ILoggerProvider loggerProvider, IParameters parameters, IMqttOverWebSocketConnection connection, IAesEncryptor aesEncryptor)
         {
@@ -111,13 +121,13 @@ namespace TORBETOR.CNext.Agent.IoTClient
         /// </summary>
         public void SendMessage(Message message, string topic)
         {
-            _log.Debug($"Send message to topic {topic}: {JsonConvert.SerializeObject(message.ClearSensitiveData())}");
-            Publish(topic, JsonConvert.SerializeObject(message));
+            _log.Debug($"Send message to topic {topic}: {JsonConvert.SerializeObject(message.ClearSensitiveData(), CloudJson)}");
+            Publish(topic, JsonConvert.SerializeObject(message, CloudJson));
         }
 
         public void UpdateShadow(object shadowDocument)
         {
-            var document = JsonConvert.SerializeObject(shadowDocument);
+            var document = JsonConvert.SerializeObject(shadowDocument, CloudJson);
             _log.Debug($"Update shadow: {document}");
             Publish(ShadowTopicBase + "update", document);
         }
