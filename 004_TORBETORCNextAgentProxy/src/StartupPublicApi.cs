@@ -7,12 +7,14 @@ using TORBETOR.CNext.Agent.Api.Common;
 using TORBETOR.CNext.Agent.DataLayer;
 using TORBETOR.Logging;
 using TORBETOR.Utility;
+using TORBETOR.Utility.Exceptions;
 using TORBETOR.Utility.Licensing;
 using TORBETOR.Utility.Validation;
 using TORBETOR.Utility.Web;
 using TORBETOR.Utility.Web.Model;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
+using DependencyResolver = TORBETOR.Utility.DependencyResolver;
 
 namespace TORBETOR.CNext.Agent.Proxy
 {

@@ -3,6 +3,7 @@ using TORBETOR.CNext.Agent.DataLayer;
 using TORBETOR.CNext.Agent.Domain;
 using TORBETOR.CNext.Agent.IoTClient;
 using TORBETOR.Logging;
+using Message = TORBETOR.CNext.Agent.Domain.Message;
 
 namespace TORBETOR.CNext.Agent.Proxy.Monitoring
 {
