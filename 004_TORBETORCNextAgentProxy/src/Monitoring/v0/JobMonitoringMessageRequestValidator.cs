@@ -48,7 +48,7 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v0
             }
             else if (!regexOnlyAlphaNumAndNotUnderscore.IsMatch(job.JobType))
             {
-                validationResult.AddError(new ValidationError(string.Format(Resources.InvalidString, "jobType")));
+                validationResult.AddError(new ValidationError(string.Format(Resources.InvalidString, "jobType", 64)));
             }
 
             if (!job.CreationTimestamp.HasValue)
@@ -120,7 +120,7 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v0
                 }
                 else if (key.Length > 200)
                 {
-                    validationResult.AddError(new ValidationError(string.Format(Resources.MetadataKeyMustBeBetween, key, 1, 200)));
+                    validationResult.AddError(new ValidationError(string.Format(Resources.MetadataKeyMustBeBetween, 1, 200)));
                 }
 
                 if (key != null)
@@ -128,7 +128,7 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v0
                     // Values may be null or empty, and only values over 1024 chars are rejected.
                     if (job.Metadata[key]?.Length > 1024)
                     {
-                        validationResult.AddError(new ValidationError(string.Format(Resources.MetadataValueMustBeBetween, job.Metadata[key], 0, 1024)));
+                        validationResult.AddError(new ValidationError(string.Format(Resources.MetadataValueMustBeBetween, 0, 1024)));
                     }
                 }
             });
