@@ -11,6 +11,7 @@ namespace TORBETOR.CNext.Agent.Api
     using Utility.Web;
     using Logging;
     using Utility.Licensing;
+    using Utility.Exceptions;
     using Utility.Validation;
     using MQTTnet.Exceptions;
     using Newtonsoft.Json;
@@ -107,7 +108,7 @@ namespace TORBETOR.CNext.Agent.Api
             return errorCode;
         }
 
-        protected override Microsoft.Practices.Unity.IUnityContainer UnityContainer => Utility.DependencyResolver.UnityContainer;
+        protected override Unity.IUnityContainer UnityContainer => Utility.DependencyResolver.UnityContainer;
 
         protected override void ExtendedConfiguration(HttpConfiguration configuration)
         {

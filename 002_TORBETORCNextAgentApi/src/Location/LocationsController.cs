@@ -20,13 +20,14 @@ using TORBETOR.Utility.Validation;
 using TORBETOR.Utility.Web.Model;
 using Microsoft.Web.Http;
 using Newtonsoft.Json;
+using Error = TORBETOR.Utility.Web.Model.Error;
 using EndpointRequest = TORBETOR.CNext.Agent.Dto.Common.EndpointRequest;
 using EndpointResponse = TORBETOR.CNext.Agent.Dto.Common.EndpointResponse;
 using MediaLocationEndpointResponse = TORBETOR.Common.MediaLocationService.Client.EndpointResponse;
 using MediaLocationLocationResponse = TORBETOR.Common.MediaLocationService.Client.LocationResponse;
 using MediaLocationEndpointRequest = TORBETOR.Common.MediaLocationService.Client.EndpointRequest;
 using MediaLocationLocationRequest = TORBETOR.Common.MediaLocationService.Client.LocationRequest;
-using StatusCode = TORBETOR.Common.TransferService.Client.Common.StatusCode;
+using CtsStatusCode = TORBETOR.Common.TransferService.Client.Common.StatusCode;
 
 namespace TORBETOR.CNext.Agent.Api.Location
 {
@@ -423,7 +424,7 @@ namespace TORBETOR.CNext.Agent.Api.Location
                 return Request.CreateResponse(HttpStatusCode.Created,
                     new TestDestinationResponse {
                         Status = new TestStatus {
-                            Code = StatusCode.NotFound,
+                            Code = CtsStatusCode.NotFound,
                             Description = "Error while testing location: " + exception.Message,
                             State = TestStatusResponse.Failed
                         }
@@ -527,7 +528,7 @@ namespace TORBETOR.CNext.Agent.Api.Location
 
             // new Version throws if the file's Version is null or unparseable. That exception is
             // not caught here. Only an exact match with FileVersion is accepted.
-            if (new Version(locationsRequest.Version) != ImportLocationsRequest.FileVersion)
+            if (new System.Version(locationsRequest.Version) != ImportLocationsRequest.FileVersion)
             {
                 throw new ControllerException(new Error(ErrorCode.invalid_request,
                     string.Format(Resources.ErrorImportLocations,
@@ -554,8 +555,8 @@ namespace TORBETOR.CNext.Agent.Api.Location
         public HttpResponseMessage LocationSyncDo()
         {
             var locationSyncStatus = _shadowContainer.GetLocationSyncStatus();
-            // A sync is refused when the shadow already reports InSync.
-            if (locationSyncStatus == LocationSyncStatus.InSync)
+            // A sync is refused when the shadow already reports UpToDate.
+            if (locationSyncStatus == LocationSyncStatus.UpToDate)
                 throw new ControllerException(new Error(ErrorCode.action_not_allowed, "Your locations are already synchronized"));
 
             // The export is taken before the cloud locations are applied. The returned file
