@@ -1,6 +1,6 @@
 namespace TORBETOR.CNext.Agent.Api.Location
 {
-    using Common.TransferService.Client;
+    using TORBETOR.Common.TransferService.Client;
     using Properties;
     using Utility.Validation;
 
