@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using System.Web.Http;
+using TORBETOR.CNext.Agent.Api.Location;
+using TORBETOR.CNext.Agent.Dto.Common;
+using TORBETOR.Common.MediaLocationService.Client;
+using TORBETOR.Common.TransferService.Client;
+using TORBETOR.Common.TransferService.Client.Location;
+using TORBETOR.Common.TransferService.Client.TestDestination;
+using TORBETOR.Utility.Web.Model;
+using Xunit;
+using EndpointRequest = TORBETOR.CNext.Agent.Dto.Common.EndpointRequest;
+using LocationResponse = TORBETOR.CNext.Agent.Api.Location.LocationResponse;
+
+namespace TORBETOR.CNext.Agent.Tests.Api
+{
+    /// <summary>The controller over the two service stand-ins, without the cloud parts (shadow, senders).</summary>
+    public class LocationsControllerTests
+    {
+        private readonly MediaLocationServiceClient _mls = new MediaLocationServiceClient(new Common.MediaLocationService.Client.WebApiClient());
+
+        private static LocationsController Controller(MediaLocationServiceClient mls, HttpRequestMessage request = null)
+        {
+            return new LocationsController(mls, new FqnGenerator(), new LocationRequestValidator(),
+                new TransferServiceClient(new Common.TransferService.Client.WebApiClient(), mls),
+                new EndpointReferenceValidator(), new ImportLocationRequestsValidator(), null, null)
+            {
+                Request = request ?? new HttpRequestMessage(),
+                Configuration = new HttpConfiguration()
+            };
+        }
+
+        private LocationResponse Post()
+        {
+            var request = new LocationRequest<EndpointRequest>
+            {
+                Name = "Archive",
+                Endpoints = new List<EndpointRequest> { new EndpointRequest { Name = "e", Protocol = Protocols.File, Prefix = Path.GetTempPath() } }
+            };
+            return (LocationResponse)((ObjectContent)Controller(_mls).Post(request).Content).Value;
+        }
+
+        private static string Code(System.Action action) => Assert.Throws<ControllerException>(action).Error.Code.Name;
+
+        [Fact]
+        public void PostFillsEndpointDefaults_PutAndDeleteTakeVolumeColonEndpointIds()
+        {
+            var created = Post();
+            var endpoint = created.Endpoints.Single();
+            Assert.Equal(Capabilities.All, endpoint.Capabilities);
+            Assert.Equal(OverwritePolicies.Enabled, endpoint.OverwritePolicy);
+
+            var controller = Controller(_mls);
+            var update = new AddOrUpdateLocationRequest { Name = "Renamed", Endpoints = new List<EndpointRequest> { new EndpointRequest { Protocol = Protocols.Sftp } } };
+            Assert.Equal("invalid_parameter", Code(() => controller.Put(created.Id, update)));
+            var updated = controller.Put(created.Id + ":" + endpoint.Id, update);
+            Assert.Equal("Renamed", updated.Name);
+            Assert.Equal(new[] { "e", "sftp" }, new[] { updated.Endpoints[0].Name, _mls.GetEndpoint(created.Id, endpoint.Id).Protocol });
+
+            Assert.Equal("invalid_request", Code(() => controller.Delete("a:b:c")));
+            controller.Delete(created.Id + ":" + endpoint.Id);
+            Assert.Empty(_mls.GetLocations());
+        }
+
+        [Fact]
+        public void TestDestination_ChecksTheStoredEndpoint()
+        {
+            var created = Post();
+            TestStatus Check(string endpointId)
+            {
+                var reference = new EndpointReference { LocationId = created.Id, Id = endpointId };
+                return ((TestDestinationResponse)((ObjectContent)Controller(_mls).Post(reference).Content).Value).Status;
+            }
+
+            Assert.Equal(TestStatusResponse.Succeeded, Check(created.Endpoints[0].Id).State);
+            Assert.Equal(Common.TransferService.Client.Common.StatusCode.NotFound, Check(new FqnGenerator().GetEndpointFqn()).Code);
+        }
+
+        [Fact]
+        public async Task Import_TakesBackAnExportedFile_AndRefusesAnotherVersion()
+        {
+            var created = Post();
+            var exported = await Controller(_mls).Export().Content.ReadAsStringAsync();
+            HttpRequestMessage Upload(string json) => new HttpRequestMessage
+            {
+                Content = new MultipartFormDataContent { { new StringContent(json, Encoding.UTF8, "application/json"), "file", "locations.json" } }
+            };
+
+            var other = new MediaLocationServiceClient(new Common.MediaLocationService.Client.WebApiClient());
+            Assert.Equal(HttpStatusCode.Created, (await Controller(other, Upload(exported)).Import()).StatusCode);
+            Assert.Equal(created.Id, other.GetLocations().Single().Id);
+            Assert.Equal(created.Endpoints[0].Id, other.GetEndpoints(created.Id).Single().Id);
+
+            var exception = await Assert.ThrowsAsync<ControllerException>(Controller(other, Upload("{\"Version\":\"0.9\",\"Locations\":[]}")).Import);
+            Assert.Equal("invalid_request", exception.Error.Code.Name);
+        }
+    }
+}
