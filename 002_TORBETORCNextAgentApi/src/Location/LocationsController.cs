@@ -115,7 +115,7 @@ namespace TORBETOR.CNext.Agent.Api.Location
             }
 
             // find the endpoint from the request data
-            var endpointRequest = addOrUpdateLocationRequest.Endpoints.FirstOrDefault(e => endpointId == endpointFromMls.Id);
+            var endpointRequest = addOrUpdateLocationRequest.Endpoints.FirstOrDefault(e => e.Id == endpointId);
 
             // no endpoint has been found
             if (endpointRequest == null)
