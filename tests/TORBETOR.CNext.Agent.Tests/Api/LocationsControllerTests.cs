@@ -56,7 +56,7 @@ namespace TORBETOR.CNext.Agent.Tests.Api
             Assert.Equal(OverwritePolicies.Enabled, endpoint.OverwritePolicy);
 
             var controller = Controller(_mls);
-            var update = new AddOrUpdateLocationRequest { Name = "Renamed", Endpoints = new List<EndpointRequest> { new EndpointRequest { Protocol = Protocols.Sftp } } };
+            var update = new AddOrUpdateLocationRequest { Name = "Renamed", Endpoints = new List<EndpointRequest> { new EndpointRequest { Id = endpoint.Id, Protocol = Protocols.Sftp } } };
             Assert.Equal("invalid_parameter", Code(() => controller.Put(created.Id, update)));
             var updated = controller.Put(created.Id + ":" + endpoint.Id, update);
             Assert.Equal("Renamed", updated.Name);
