@@ -1,0 +1,9 @@
+namespace TORBETOR.CNext.Agent.Api.Location
+{
+    using BusMessage.Shadow;
+
+    public class LocationSyncStatusResponse
+    {
+        public LocationSyncStatus LocationSyncStatus { get; set; }
+    }
+}
