@@ -34,11 +34,11 @@ namespace TORBETOR.Utility.Web.Model.Hateoas
     [DataContract]
     public abstract class HalJsonModel
     {
-        [DataMember(Name = "_type", Order = -2)]
+        [DataMember(Name = "_type")]
         [JsonProperty("_type", Order = -2)]
         public string HalType => GetType().GetCustomAttribute<HalJsonTypeAttribute>()?.Type;
 
-        [DataMember(Name = "_links", Order = -1)]
+        [DataMember(Name = "_links")]
         [JsonProperty("_links", Order = -1)]
         public Dictionary<string, HalLink> Links =>
             GetType().GetCustomAttributes<HalJsonLinkAttribute>().ToDictionary(l => l.Name, l => new HalLink { Href = l.Link });
