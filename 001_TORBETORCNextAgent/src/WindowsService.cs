@@ -52,8 +52,8 @@ namespace TORBETOR.CNext.Agent
 
         protected override void OnStop()
         {
-            // Disposal also runs as a separate task, so OnStop returns before the server has
-            // stopped. The rethrow below ends up on that task, not with the caller of OnStop.
+            // Disposal runs as a separate task that OnStop waits for, so the process does not end
+            // before the server has stopped. The rethrow below reaches the caller of OnStop.
             Task.Factory.StartNew(() =>
             {
                 try
@@ -67,7 +67,7 @@ namespace TORBETOR.CNext.Agent
                     _log.Error(e, "Error while stopping service : " + e.Message);
                     throw;
                 }
-            });
+            }).Wait();
         }
 
         /// <summary>

@@ -23,14 +23,7 @@ namespace TORBETOR.CNext.Agent.Api
         {
             var configuration = new HttpConfiguration { DependencyResolver = new Utility.Web.DependencyResolver(Utility.DependencyResolver.UnityContainer) };
 
-            // Setup supported static files
-            appBuilder.UseFileServer(BuildFileServerOptions());
-
-            // Setup Web API
-            appBuilder.UseWebApi(configuration);
-
-            // Runs after the file server and Web API, so it only affects requests they pass on;
-            // responses they already completed keep their own headers.
+            // Runs before the file server and Web API, so the UI's responses are never cached.
             appBuilder.Use((context, next) =>
             {
                 context.Response.Headers["Cache-Control"] = "no-cache, no-store, must-revalidate";
@@ -38,6 +31,12 @@ namespace TORBETOR.CNext.Agent.Api
                 context.Response.Headers["Expires"] = "-1";
                 return next();
             });
+
+            // Setup supported static files
+            appBuilder.UseFileServer(BuildFileServerOptions());
+
+            // Setup Web API
+            appBuilder.UseWebApi(configuration);
         }
 
         private static FileServerOptions BuildFileServerOptions()
