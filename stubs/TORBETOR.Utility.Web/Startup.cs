@@ -2,6 +2,7 @@
 // startups, with exceptions answered as Error bodies.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Formatting;
@@ -9,6 +10,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
+using System.Web.Http.Controllers;
 using System.Web.Http.Dispatcher;
 using System.Web.Http.ExceptionHandling;
 using System.Web.Http.Results;
@@ -32,6 +34,7 @@ namespace TORBETOR.Utility.Web
         private readonly Dictionary<Type, Func<Exception, Error>> _exceptionHandlers = new Dictionary<Type, Func<Exception, Error>>();
         private readonly List<KeyValuePair<Type, object[]>> _middlewares = new List<KeyValuePair<Type, object[]>>();
         private readonly List<JsonConverter> _jsonConverters = new List<JsonConverter>();
+        private bool _versioned;
 
         protected Startup()
         {
@@ -72,11 +75,14 @@ namespace TORBETOR.Utility.Web
         }
 
         /// <summary>
-        /// Lets controllers declare the versions they serve (ApiVersion). Every versioned route of
-        /// these APIs is unique, so the route alone selects the action and nothing more is set up.
+        /// Lets controllers declare the versions they serve (ApiVersion), so controllers of two
+        /// versions may share a name (v0 and v1 MonitoringController). Every versioned route of these
+        /// APIs is unique, so the route alone selects the action; only the controller mapping,
+        /// which Web API keys by name and where it drops a name found twice, is keyed by full name.
         /// </summary>
         protected void AddApiVersionning()
         {
+            _versioned = true;
         }
 
         /// <summary>
@@ -106,6 +112,10 @@ namespace TORBETOR.Utility.Web
             configuration.Formatters.Add(formatter);
             configuration.Services.Replace(typeof(IAssembliesResolver), new StartupAssembliesResolver(GetType().Assembly));
             configuration.Services.Replace(typeof(IExceptionHandler), new ErrorExceptionHandler(this, formatter));
+            if (_versioned)
+            {
+                configuration.Services.Replace(typeof(IHttpControllerSelector), new VersionedControllerSelector(configuration));
+            }
             configuration.MapHttpAttributeRoutes();
             ExtendedConfiguration(configuration);
             configuration.EnsureInitialized();
@@ -141,6 +151,23 @@ namespace TORBETOR.Utility.Web
             }
 
             public ICollection<Assembly> GetAssemblies() => new[] { _assembly };
+        }
+
+        private class VersionedControllerSelector : DefaultHttpControllerSelector
+        {
+            private readonly HttpConfiguration _configuration;
+
+            public VersionedControllerSelector(HttpConfiguration configuration) : base(configuration)
+            {
+                _configuration = configuration;
+            }
+
+            public override IDictionary<string, HttpControllerDescriptor> GetControllerMapping()
+            {
+                return _configuration.Services.GetHttpControllerTypeResolver()
+                    .GetControllerTypes(_configuration.Services.GetAssembliesResolver())
+                    .ToDictionary(t => t.FullName, t => new HttpControllerDescriptor(_configuration, t.Name.Substring(0, t.Name.Length - ControllerSuffix.Length), t));
+            }
         }
 
         private class ErrorExceptionHandler : IExceptionHandler
