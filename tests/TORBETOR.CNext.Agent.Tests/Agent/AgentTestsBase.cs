@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using TORBETOR.CNext.Agent.BusMessage.Interfaces;
 using TORBETOR.CNext.Agent.DataLayer;
 using TORBETOR.CNext.Agent.DataLayer.StandIn;
@@ -20,7 +23,7 @@ namespace TORBETOR.CNext.Agent.Tests.Agent
     /// The agent's container as UnityExtension builds it, built again for each test (new singletons)
     /// over a new SQL Server stand-in, with quiet logs, no internet and the one test licence, which
     /// is XSecure's (invalid) unless a test sets Valid. With a cloud, the agent's client is connected
-    /// to a CloudStandIn and has had its shadow.
+    /// to a CloudStandIn and has had its shadow; without, the cloud is unreachable.
     /// </summary>
     [Collection("DependencyResolver")]
     public abstract class AgentTestsBase : IDisposable
@@ -35,10 +38,10 @@ namespace TORBETOR.CNext.Agent.Tests.Agent
             new ServiceMapper().Configure();
         }
 
-        protected AgentTestsBase(bool cloud = false, string cloudLink = "127.0.0.1:1")
+        protected AgentTestsBase(bool cloud = false)
         {
             Cloud = cloud ? new Cloud() : null;
-            Set("CloudLink", Cloud?.Link ?? cloudLink);
+            Set("CloudLink", Cloud?.Link ?? "127.0.0.1:1");
             DependencyResolver.UnityContainer.RegisterInstance(Store);
             DependencyResolver.UnityContainer.AddNewExtension<StandIns>();
             Resolve<IParameters>().Load();
@@ -79,6 +82,16 @@ namespace TORBETOR.CNext.Agent.Tests.Agent
             var host = new ApiHost<TStartup>();
             _hosts.Add(host);
             return host.Client;
+        }
+
+        /// <summary>Sends the body (an object as JSON), POST when there is one; the status and the JSON answered.</summary>
+        protected static (int Status, JToken Body) Call(HttpClient client, string path, object body = null, string method = null)
+        {
+            var request = new HttpRequestMessage(new HttpMethod(method ?? (body == null ? "GET" : "POST")), path);
+            if (body != null) request.Content = body as HttpContent ?? new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            var response = client.SendAsync(request).Result;
+            var text = response.Content.ReadAsStringAsync().Result;
+            return ((int)response.StatusCode, text.Length == 0 ? null : JToken.Parse(text));
         }
 
         public virtual void Dispose()

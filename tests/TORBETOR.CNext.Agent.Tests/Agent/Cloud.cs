@@ -22,7 +22,8 @@ namespace TORBETOR.CNext.Agent.Tests.Agent
         public Cloud()
         {
             var folder = AppDomain.CurrentDomain.BaseDirectory;
-            File.Copy(Path.Combine(folder, "cloud-state.json"), _state, true);
+            // Its sync dates put back, so that a "sync" command's now is later than them on any clock.
+            File.WriteAllText(_state, File.ReadAllText(Path.Combine(folder, "cloud-state.json")).Replace("2026-01-01", "2000-01-01"));
             _process = Process.Start(new ProcessStartInfo("mono", $"CloudStandIn.exe {_state} ws://{Link}/mqtt")
             {
                 WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true

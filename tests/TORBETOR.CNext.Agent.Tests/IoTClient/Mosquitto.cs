@@ -49,7 +49,7 @@ namespace TORBETOR.CNext.Agent.Tests.IoTClient
             File.Delete(_config);
         }
 
-        private static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
