@@ -10,16 +10,7 @@ namespace TORBETOR.CNext.Agent.Api.Venue
     public class VenueRequest
     {
         [DataMember]
-        public int Id { get; set; }
-
-        [DataMember]
         public string Name { get; set; }
-
-        [DataMember]
-        public string Description { get; set; }
-
-        [DataMember]
-        public int Bandwidth { get; set; }
 
         [DataMember]
         public string Location { get; set; }
@@ -28,12 +19,6 @@ namespace TORBETOR.CNext.Agent.Api.Venue
         public string Coordinates { get; set; }
 
         [DataMember]
-        public bool Active { get; set; }
-
-        [DataMember]
         public AccountResponse LinkedAccount { get; set; }
-
-        [DataMember]
-        public bool NetworkCongestionProtection { get; set; }
     }
 }

@@ -10,30 +10,6 @@ namespace TORBETOR.CNext.Agent.Api.Venue
     public class VenueResponse
     {
         [DataMember]
-        public int Id { get; set; }
-
-        [DataMember]
-        public string Name { get; set; }
-
-        [DataMember]
-        public string Description { get; set; }
-
-        [DataMember]
-        public int Bandwidth { get; set; }
-
-        [DataMember]
-        public string Location { get; set; }
-
-        [DataMember]
-        public string Coordinates { get; set; }
-
-        [DataMember]
-        public bool Active { get; set; }
-
-        [DataMember]
         public AccountResponse LinkedAccount { get; set; }
-
-        [DataMember]
-        public bool NetworkCongestionProtection { get; set; }
     }
 }
