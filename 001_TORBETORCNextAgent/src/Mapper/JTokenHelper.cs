@@ -46,9 +46,10 @@ namespace TORBETOR.CNext.Agent.Mapper
                     ((JObject) jToken).Add(newProperty);
                     return;
                 }
-                // When the path already ends at an existing array, the value is merged into that
-                // array instead of being added beside it.
-                if (lastExistingToken.Count() == 1 && ((JProperty)lastExistingToken.First()).Value is JArray && newProperty.Value is JArray)
+                // When the path already ends at an existing array of the same name, the value is
+                // merged into that array instead of being added beside it.
+                if (lastExistingToken.Count() == 1 && ((JProperty)lastExistingToken.First()).Value is JArray && newProperty.Value is JArray
+                    && ((JProperty)lastExistingToken.First()).Name == newProperty.Name)
                 {
                     ((JArray)((JProperty)lastExistingToken.First()).Value).Merge(value);
                     return;

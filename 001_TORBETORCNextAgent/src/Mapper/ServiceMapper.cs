@@ -146,7 +146,7 @@ namespace TORBETOR.CNext.Agent.Mapper
             
             // Metadata entries go under "details." so MapFieldsToV0Metadata can find them again by
             // that prefix.
-            fields.AddRange(jobMonitoringMessageRequest.Metadata.Select(metadata => new Field() { Path = "details." + metadata.Key, Value = metadata.Value }).ToList());
+            fields.AddRange((jobMonitoringMessageRequest.Metadata ?? new Dictionary<string, string>()).Select(metadata => new Field() { Path = "details." + metadata.Key, Value = metadata.Value }).ToList());
 
             return fields;
         }

@@ -40,12 +40,13 @@ namespace TORBETOR.CNext.Agent.Tests.Agent
                 response.CorrelationLabel, response.JobType, response.CreationTimestamp, response.Progress, response.Status));
             Assert.Equal(("app", "1.2", "host"), (response.ClientApplication, response.ClientApplicationVersion, response.ClientHostname));
             Assert.Equal(request.Metadata, response.Metadata);
+            Assert.Equal("j2", Maps.Map<V0Request, Message>(new V0Request { JobId = "j2", JobType = "copy", Status = JobStatus.Waiting }).Fields[0].Value);
         }
 
         [Fact]
         public void V1Fields_MakeIndexedPaths_AndJTokenHelperRebuildsTheJsonWithTheStoredStrings_HopsRegroupedByName()
         {
-            const string json = "{'name':'n','size':3,'at':'2024-05-06T07:08:09Z','tags':['a','b'],'source':{'host':{'name':'h'},'ids':['1','2'],'a b':true}}";
+            const string json = "{'name':'n','size':3,'at':'2024-05-06T07:08:09Z','tags':['a','b'],'source':{'ids':['1','2'],'more':['x'],'host':{'name':'h'},'a b':true}}";
             var request = new MessageRequest
             {
                 Id = Guid.NewGuid(), Scope = Scope.Subset, Type = "copy", Fields = JObject.Parse(json),
@@ -57,7 +58,7 @@ namespace TORBETOR.CNext.Agent.Tests.Agent
             };
 
             var message = Maps.Map<MessageRequest, Message>(request);
-            Assert.Equal("0:name=n 1:size=3 2:at=2024-05-06T07:08:09.0000000Z 3:tags[0]=a 4:tags[1]=b 5:source.host.name=h 6:source.ids[0]=1 7:source.ids[1]=2 8:source.a b=True", Fields(message));
+            Assert.Equal("0:name=n 1:size=3 2:at=2024-05-06T07:08:09.0000000Z 3:tags[0]=a 4:tags[1]=b 5:source.ids[0]=1 6:source.ids[1]=2 7:source.more[0]=x 8:source.host.name=h 9:source.a b=True", Fields(message));
             Assert.Equal("app.name=app:0 app.version=1:0 gw.name=gw:1", string.Join(" ", message.Hops.Select(h => $"{h.Name}.{h.Property}={h.Value}:{h.Index}")));
 
             message.Hops.Reverse();
