@@ -9,14 +9,14 @@ using TORBETOR.Utility;
 namespace TORBETOR.CNext.Agent.Api.Common
 {
     /// <summary>
-    /// Gives each request a correlation id: the one the caller sent in the X-Correlation-Id header,
+    /// Gives each request a correlation id: the one the caller sent in the X-Request-ID header (the header the TORBETOR clients send it in, see the action client),
     /// or a new Guid. The id is pushed as <see cref="LoggingContextProperty.CorrelationId"/> for
     /// the whole request, so every log line it causes carries it, and is returned in the same
     /// header on the response.
     /// </summary>
     public class CorrelationHandler : DelegatingHandler
     {
-        public const string CorrelationIdHeader = "X-Correlation-Id";
+        public const string CorrelationIdHeader = "X-Request-ID";
 
         /// <summary>
         /// Created with new before the container may be asked, so the logger is resolved on the
