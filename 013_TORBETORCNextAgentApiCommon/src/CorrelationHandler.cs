@@ -10,9 +10,9 @@ namespace TORBETOR.CNext.Agent.Api.Common
 {
     /// <summary>
     /// Gives each request a correlation id: the one the caller sent in the X-Request-ID header (where
-    /// TORBETOR's clients send it, as the action client does), or a new Guid. The id is pushed as <see cref="LoggingContextProperty.CorrelationId"/> for
-    /// the whole request, so every log line it causes carries it, and is returned in the same
-    /// header on the response.
+    /// TORBETOR's clients send it, as the action client does), or a new Guid. The id is pushed as
+    /// <see cref="LoggingContextProperty.CorrelationId"/> for the whole request, so every log line it
+    /// causes carries it, and is returned in the same header on the response.
     /// </summary>
     public class CorrelationHandler : DelegatingHandler
     {
