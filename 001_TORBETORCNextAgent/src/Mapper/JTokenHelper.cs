@@ -8,8 +8,8 @@ namespace TORBETOR.CNext.Agent.Mapper
 
 
     /// <summary>
-    /// Builds a dotted path into a JSON object, creating missing parents and wrapping indexed leaf
-    /// names in arrays.
+    /// Builds a dotted path into a JSON object, creating missing parents, wrapping indexed leaf
+    /// names in arrays and indexed names earlier in the path in arrays of objects.
     /// </summary>
     public class JTokenHelper
     {
@@ -19,6 +19,20 @@ namespace TORBETOR.CNext.Agent.Mapper
         public static void AddPropertyWithJTokenValue(JToken jToken, string path, JToken value)
         {
             var propertyNamesToSearch = path.Split('.');
+            // An indexed name before the end of the path, such as "files[0]" in "files[0].name",
+            // is an item of an array of objects: the item is created when missing, and the rest of
+            // the path goes into it.
+            var indexedName = Array.FindIndex(propertyNamesToSearch, x => Regex.IsMatch(x, RegexTabPattern));
+            if (indexedName >= 0 && indexedName < propertyNamesToSearch.Length - 1)
+            {
+                var itemPath = string.Join(".", propertyNamesToSearch.Take(indexedName + 1));
+                if (jToken.SelectToken(itemPath) == null)
+                {
+                    AddPropertyWithJTokenValue(jToken, itemPath, new JObject());
+                }
+                AddPropertyWithJTokenValue(jToken.SelectToken(itemPath), string.Join(".", propertyNamesToSearch.Skip(indexedName + 1)), value);
+                return;
+            }
             var arrayPropertyNames = GetArrayPropertyNames(propertyNamesToSearch);
             if (arrayPropertyNames.Any())
             {

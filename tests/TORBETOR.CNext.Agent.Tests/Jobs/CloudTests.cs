@@ -7,6 +7,7 @@ using TORBETOR.CNext.Agent.BusMessage.Interfaces;
 using TORBETOR.CNext.Agent.DataLayer;
 using TORBETOR.CNext.Agent.Domain;
 using TORBETOR.CNext.Agent.IoTClient;
+using TORBETOR.CNext.Agent.Proxy;
 using TORBETOR.CNext.Agent.Proxy.Monitoring;
 using TORBETOR.CNext.Agent.Tests.Agent;
 using TORBETOR.CNext.Agent.Tests.IoTClient;
@@ -43,7 +44,7 @@ namespace TORBETOR.CNext.Agent.Tests.Jobs
         }
 
         [Fact]
-        public void StoredJobsAndNotifications_AreSentInBatchesThenDeleted_AndKeptWhileTheCloudIsUnreachable()
+        public void StoredAndPostedJobsAndNotifications_AreSentInBatchesThenDeleted_AndKeptWhileTheCloudIsUnreachable()
         {
             Resolve<IParameters>().UpdateParameterByKey("JobNotificationsBatchSize", "2");
             using (var data = Data())
@@ -57,14 +58,21 @@ namespace TORBETOR.CNext.Agent.Tests.Jobs
                 data.Commit();
             }
 
+            Licence.Valid = true;
+            var fields = JObject.Parse("{'n':'3','files':[{'name':'a.mxf'},{'name':'b.mxf'}]}");
+            var (code, posted) = Call(Api<StartupProxyApi>(), "jobs", new { Id = Guid.NewGuid(), Scope = "Subset", Type = "copy", Fields = fields,
+                Hops = new[] { new { Name = "app", Details = new { version = "1" } } } });
+            Assert.True(code == 201 && JToken.DeepEquals(fields, posted["fields"]), code + " " + posted);
+
             var jobs = Resolve<IMessageManager<Message>>();
             var notifications = Resolve<IMessageManager<Notification>>();
             jobs.Dequeue();
             notifications.Dequeue();
 
             var sent = new[] { "job", "job", "notification", "notification" }.Select(t => Cloud.Received("monitoring/" + t)).ToList();
-            Assert.Equal(new[] { 2, 1, 2, 1 }, sent.Select(s => s.Properties().First().Value.Count()));
-            Assert.Equal("0 1 2", string.Join(" ", sent.Take(2).SelectMany(s => s["jobMonitoringMessages"]).Select(m => m["fields"]["n"])));
+            Assert.Equal(new[] { 2, 2, 2, 1 }, sent.Select(s => s.Properties().First().Value.Count()));
+            Assert.Equal("0 1 2 3", string.Join(" ", sent.Take(2).SelectMany(s => s["jobMonitoringMessages"]).Select(m => m["fields"]["n"])));
+            Assert.True(JToken.DeepEquals(fields, sent[1]["jobMonitoringMessages"][1]["fields"]));
             Assert.Equal(AccountId, (string)sent[0]["jobMonitoringMessages"][0]["accountId"]);
             using (var data = Data())
             {

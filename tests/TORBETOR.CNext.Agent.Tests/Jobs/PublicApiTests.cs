@@ -12,9 +12,9 @@ namespace TORBETOR.CNext.Agent.Tests.Jobs
     {
         private const string AccountId = CloudTests.AccountId;
 
-        private static object V0Job(string jobId) => new
+        private static object V0Job(string jobId, string correlationKey = "k") => new
         {
-            JobId = jobId, CorrelationKey = "k", JobType = "copy", CreationTimestamp = DateTimeOffset.Now, Progress = 0.5, Status = "InProgress",
+            JobId = jobId, CorrelationKey = correlationKey, JobType = "copy", CreationTimestamp = DateTimeOffset.Now, Progress = 0.5, Status = "InProgress",
             ClientApplication = "app", ClientApplicationVersion = "1.0", ClientHostname = "host", Metadata = new { owner = "me" }
         };
 
@@ -35,7 +35,7 @@ namespace TORBETOR.CNext.Agent.Tests.Jobs
         }
 
         [Fact]
-        public void V0Job_IsStoredWithTheIdsDerivedFromItAndItsHops_AnInvalidOneIs400()
+        public void V0Job_IsStoredWithTheIdsDerivedFromItAndItsHops_AlsoWithoutCorrelationKey_AnInvalidOneIs400()
         {
             Licence.Valid = true;
             var monitoring = Api<StartupMonitoringApi>();
@@ -58,6 +58,7 @@ namespace TORBETOR.CNext.Agent.Tests.Jobs
                 Assert.Equal(AccountId, stored[0].AccountId);
                 Assert.Equal("app:0 cnxta:1", string.Join(" ", stored[0].Hops.Select(h => h.Name + ":" + h.Index).Distinct()));
             }
+            Assert.Equal(201, Call(monitoring, "monitoring/jobs", V0Job("45", null)).Status);
         }
 
         [Fact]

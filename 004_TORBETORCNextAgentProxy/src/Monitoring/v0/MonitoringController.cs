@@ -104,7 +104,7 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v0
             var concatenationComponents = new List<string>
             {
                 jobMonitoringMessageRequest.JobId,
-                jobMonitoringMessageRequest.CorrelationKey,
+                jobMonitoringMessageRequest.CorrelationKey ?? string.Empty,
                 jobMonitoringMessageRequest.JobType,
                 jobMonitoringMessageRequest.ClientApplication,
                 jobMonitoringMessageRequest.ClientHostname,
