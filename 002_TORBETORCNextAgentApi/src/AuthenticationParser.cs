@@ -33,7 +33,7 @@ namespace TORBETOR.CNext.Agent.Api
             {
                 // Decodes as ISO-8859-1; a missing parameter or invalid Base64 becomes
                 // invalid_request.
-                decodedToken = iso.GetString(Convert.FromBase64String(authHeader.Parameter));
+                decodedToken = iso.GetString(Convert.FromBase64String(authHeader.Parameter ?? string.Empty));
             }
             catch (FormatException)
             {

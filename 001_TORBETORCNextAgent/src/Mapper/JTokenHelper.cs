@@ -113,14 +113,14 @@ namespace TORBETOR.CNext.Agent.Mapper
         }
         private static JToken GetLastExistingTokensInPath(JToken jObject, IEnumerable<string> propertyNamesToSearch, string[] nonExistingPropertiesInPath)
         {
-            var existingProperties = propertyNamesToSearch.Where(propertyName => !nonExistingPropertiesInPath.Contains(propertyName)).ToList();
+            // The missing names are the end of the path, so the existing ones are the names before
+            // them, even where a name is repeated at different depths.
+            var existingProperties = propertyNamesToSearch.Take(propertyNamesToSearch.Count() - nonExistingPropertiesInPath.Length).ToList();
 
             if (existingProperties.Any())
             {
                 var path = string.Join(".", existingProperties);
 
-                // Missing names are filtered out by name, so a name repeated at different depths
-                // is dropped at every depth.
                 return jObject.SelectTokens(path).First();
             }
             return new JObject();

@@ -233,15 +233,14 @@ namespace TORBETOR.CNext.Agent.Mapper
         }
 
         /// <summary>
-        /// Hops are regrouped by Name after ordering by Index, so groups appear in the order each
-        /// name first occurred. Two hops with the same name merge into one group, and a repeated
-        /// Property within that group makes ToDictionary throw.
+        /// Hops are regrouped by Index and Name after ordering by Index, so groups appear in trail
+        /// order and two hops with the same name at different positions stay apart.
         /// </summary>
         private static List<HopRequest> BuildHopsResponseForV1(IEnumerable<Hop> hops)
         {
-            return hops.OrderBy(x => x.Index).GroupBy(x => x.Name).Select(hopsByName => new HopRequest
+            return hops.OrderBy(x => x.Index).GroupBy(x => new { x.Index, x.Name }).Select(hopsByName => new HopRequest
             {
-                Name = hopsByName.Key,
+                Name = hopsByName.Key.Name,
                 Details = hopsByName.ToDictionary(hop => hop.Property, hop => hop.Value)
             }).ToList();
         }
@@ -251,10 +250,10 @@ namespace TORBETOR.CNext.Agent.Mapper
         /// </summary>
         private static List<global::TORBETOR.CNext.Agent.BusMessage.Model.Hop> BuildHopsResponseForBusMessage(IEnumerable<Hop> hops)
         {
-            return hops.OrderBy(x => x.Index).GroupBy(x => x.Name).Select(hopsByName =>
+            return hops.OrderBy(x => x.Index).GroupBy(x => new { x.Index, x.Name }).Select(hopsByName =>
               new global::TORBETOR.CNext.Agent.BusMessage.Model.Hop
               {
-                  Name = hopsByName.Key,
+                  Name = hopsByName.Key.Name,
                   Details = hopsByName.ToDictionary(hop => hop.Property, hop => hop.Value)
               }).ToList();
         }
@@ -288,9 +287,8 @@ namespace TORBETOR.CNext.Agent.Mapper
                 }
                 else
                 {
-                    // A value with no children is a leaf; it is cast to JValue, so an empty object
-                    // or empty array here fails the cast rather than producing a field.
-                    if (!child.First.Children().Any())
+                    // A JValue is a leaf; an empty object has no leaves, so it gives no field.
+                    if (child.First is JValue)
                     {
                         yield return new Domain.Field
                         {

@@ -344,10 +344,13 @@ namespace TORBETOR.CNext.Agent.Api.Location
             // keeping the stored set.
             endpointResponse.Capabilities = endpointRequest.Capabilities ?? Capabilities.All;
 
+            // A stored endpoint may have no limits: they are given here as CreateEndpointRequest
+            // gives them, so the assignments below have their objects.
+            endpointResponse.Limits = endpointResponse.Limits ?? new Limits();
+            endpointResponse.Limits.Server = endpointResponse.Limits.Server ?? new EndpointServerLimits();
+            endpointResponse.Limits.Connection = endpointResponse.Limits.Connection ?? new EndpointConnectionLimits();
             if (endpointRequest.MaximumConcurrentConnections.HasValue)
             {
-                // These assignments dereference Limits, Server and Connection without null checks,
-                // so those objects must exist on the stored endpoint.
                 endpointResponse.Limits.Server.MaximumConcurrentConnections = endpointRequest.MaximumConcurrentConnections;
             }
             if (endpointRequest.MaximumConcurrentDownloads.HasValue)
@@ -452,9 +455,8 @@ namespace TORBETOR.CNext.Agent.Api.Location
                 }).ToList();
 
             const string fileExtensions = ".json";
-            // DateTime.Now is formatted with the current culture, so the file name varies with
-            // server locale and may contain characters such as '/' or ':'.
-            var fileName = string.Format("ExportedLocations-{0}{1}", DateTime.Now, fileExtensions);
+            // A fixed date format, so the file name holds no culture's '/' or ':'.
+            var fileName = string.Format("ExportedLocations-{0:yyyy-MM-dd-HH-mm-ss}{1}", DateTime.Now, fileExtensions);
             var locationList = new ExportLocationsResponse
             {
                 ExportDate = DateTimeOffset.Now, 
@@ -510,7 +512,7 @@ namespace TORBETOR.CNext.Agent.Api.Location
             // Read the file that contains the content
             var fileContent = provider.Contents[0];
             // Check the type of the file
-            if (fileContent.Headers.ContentType.MediaType != "application/json")
+            if (fileContent.Headers.ContentType?.MediaType != "application/json")
             {
                 throw new ControllerException(new Error(ErrorCode.invalid_request, string.Format(Resources.ErrorImportLocations, "this is not a json format")));
             }
@@ -586,10 +588,9 @@ namespace TORBETOR.CNext.Agent.Api.Location
             SetDefaultValuesForEndpoints(locationRequest.Endpoints);
             // Create volume
             var locationResponse = _mediaLocationServiceClient.AddLocation(CreateLocationRequest(locationRequest));
+            var endpoints = new List<MediaLocationEndpointResponse>();
             try
             {
-                var endpoints = new List<MediaLocationEndpointResponse>();
-
                 // Create all endpoints
                 foreach (var endpointRequest in locationRequest.Endpoints)
                 {
@@ -603,11 +604,12 @@ namespace TORBETOR.CNext.Agent.Api.Location
             }
             catch (Exception ex)
             {
-                // Clean up
+                // Clean up: the endpoints added so far, then the location, which has none left
+                endpoints.ForEach(endpoint => _mediaLocationServiceClient.DeleteEndpoint(locationResponse.Id, endpoint.Id));
                 Delete(locationResponse.Id + ":");
                 throw new ControllerException(
                     new Error(AgentApiErrorCode.LocationInsertionFailed,
-                        string.Format(Resources.IssueAddLocation + " " +  ex.Message)));
+                        Resources.IssueAddLocation + " " +  ex.Message));
             }
         }
 
@@ -619,7 +621,8 @@ namespace TORBETOR.CNext.Agent.Api.Location
             // Any existing location with the same name as the imported one is renamed by appending
             // "(1)". For example, "Archive" becomes "Archive(1)". This includes the location with
             // the same id, which AddOrUpdateLocationInMls then renames back to the imported name.
-            foreach (var location in _mediaLocationServiceClient.GetLocations())
+            var locations = _mediaLocationServiceClient.GetLocations();
+            foreach (var location in locations)
             {
                 if (location.Name == importLocationRequest.Name)
                 {
@@ -630,10 +633,11 @@ namespace TORBETOR.CNext.Agent.Api.Location
 
             // The imported id is kept, so re-importing the same file updates the existing
             // locations instead of creating duplicates.
+            var isNew = locations.All(location => location.Id != importLocationRequest.Id);
             var locationResponse = AddOrUpdateLocationInMls(importLocationRequest);
+            var endpoints = new List<MediaLocationEndpointResponse>();
             try
             {
-                var endpoints = new List<MediaLocationEndpointResponse>();
                 // Create all endpoints
                 foreach (var endpointRequest in importLocationRequest.Endpoints)
                 {
@@ -648,11 +652,16 @@ namespace TORBETOR.CNext.Agent.Api.Location
             }
             catch (Exception ex)
             {
-                // Clean up
-                Delete(locationResponse.Id + ":");
+                // Clean up a location that this import added, as AddLocations does; one that
+                // existed before keeps its endpoints
+                if (isNew)
+                {
+                    endpoints.ForEach(endpoint => _mediaLocationServiceClient.DeleteEndpoint(locationResponse.Id, endpoint.Id));
+                    Delete(locationResponse.Id + ":");
+                }
                 throw new ControllerException(
                     new Error(AgentApiErrorCode.LocationInsertionFailed,
-                        string.Format(Resources.IssueAddLocation + " " + ex.Message)));
+                        Resources.IssueAddLocation + " " + ex.Message));
             }
         }
 
