@@ -38,7 +38,7 @@ namespace TORBETOR.Monitoring.Common.Action.Client
                 return innerException;
             }
             // For a MonitoringCommonActionException this reuses its StatusDetails list, so the
-            // additions below also appear on that exception; a null list there would throw on Add.
+            // additions below also appear on that exception; with no list there, a new one is used.
             var error = BuildStatusFromException(innerException);
             foreach (var e in aggregateException.InnerExceptions)
             {
@@ -71,7 +71,7 @@ namespace TORBETOR.Monitoring.Common.Action.Client
             {
                 Code = code,
                 Description = cameptiveException.Description,
-                StatusDetails = cameptiveException.StatusDetails
+                StatusDetails = cameptiveException.StatusDetails ?? new List<StatusDetail>()
             };
         }
 

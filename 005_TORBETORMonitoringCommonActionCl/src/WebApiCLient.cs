@@ -68,8 +68,9 @@ namespace TORBETOR.Monitoring.Common.Action.Client
             }
 
             // Every other failure is assumed to carry a JSON Status body; a non-JSON body makes
-            // the deserialiser throw instead.
-            throw new MonitoringCommonActionException(JsonConvert.DeserializeObject<Status>(await response.Content.ReadAsStringAsync()));
+            // the deserialiser throw instead, and an empty one gives the reason phrase alone.
+            throw new MonitoringCommonActionException(JsonConvert.DeserializeObject<Status>(await response.Content.ReadAsStringAsync())
+                ?? new Status { Description = response.ReasonPhrase });
         }
 
         private async Task<HttpResponseMessage> Execute(string requestUri, HttpMethod method, object value, string correlationId = null)

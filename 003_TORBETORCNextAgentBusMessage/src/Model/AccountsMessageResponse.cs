@@ -31,7 +31,7 @@ namespace TORBETOR.CNext.Agent.BusMessage.Model
         {
             unchecked
             {
-                return (base.GetHashCode() * 397) ^ (Accounts != null ? Accounts.GetHashCode() : 0);
+                return (base.GetHashCode() * 397) ^ (Accounts != null ? Accounts.Count : 0);
             }
         }
     }

@@ -123,7 +123,7 @@ namespace TORBETOR.Utility.Validation
 
         public override int GetHashCode()
         {
-            return ((ErrorMessages?.GetHashCode() ?? 0) * 397) ^ (WarningMessages?.GetHashCode() ?? 0);
+            return ((ErrorMessages?.Count ?? 0) * 397) ^ (WarningMessages?.Count ?? 0);
         }
 
         /// <summary>

@@ -19,8 +19,11 @@ namespace TORBETOR.CNext.Agent.DataLayerEF.Migrations
         
         public override void Down()
         {
-            DropColumn("dbo.JobMonitoringMessage", "JobType");
+            // As Up, the other way: 'transfer' gives the column's default 0 and 'extraction' 1.
+            RenameColumn("dbo.JobMonitoringMessage", "JobType", "JobTypeString");
             AddColumn("dbo.JobMonitoringMessage", "JobType", c => c.Int(nullable: false));
+            Sql("UPDATE dbo.JobMonitoringMessage SET JobType = 1 WHERE JobTypeString = 'extraction'", false);
+            DropColumn("dbo.JobMonitoringMessage", "JobTypeString");
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -56,11 +57,22 @@ namespace TORBETOR.CNext.Agent.Tests.ActionClient
         }
 
         [Fact]
-        public void JsonErrorBodyGivesItsCode()
+        public void JsonErrorBodyGivesItsCode_AnEmptyBodyTheReason()
         {
             var exception = Assert.IsType<MonitoringCommonActionException>(Post(404, "application/json", "{\"Code\":\"id_not_found\",\"Description\":\"no job\"}"));
             Assert.Equal("id_not_found", exception.Code);
             Assert.Equal("no job", exception.Description);
+            Assert.Equal("Internal Server Error", Assert.IsType<MonitoringCommonActionException>(Post(500, "application/json", "")).Description);
+        }
+
+        [Fact]
+        public void SeveralFailures_TakeTheFirstsCode_AndAllAsDetails_EvenAfterATransportFailure()
+        {
+            var unreachable = Assert.IsType<MonitoringCommonActionException>(Post(200, "", "", $"http://127.0.0.1:{FreePort()}"));
+
+            var exception = Assert.IsType<MonitoringCommonActionException>(Status.ManageAggregateException(new AggregateException(unreachable, new Exception("second"))));
+            Assert.Equal("service_unavailable", exception.Code);
+            Assert.Equal(new[] { "service_unavailable", "unhandled_exception" }, exception.StatusDetails.Select(d => d.Code));
         }
 
         [Fact]

@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Migrations;
 using System.Data.Entity.Migrations.Infrastructure;
+using System.Data.Entity.Migrations.Model;
+using System.Data.Entity.SqlServer;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using TORBETOR.CNext.Agent.DataLayerEF;
+using TORBETOR.CNext.Agent.DataLayerEF.Migrations;
 using Xunit;
 
 namespace TORBETOR.CNext.Agent.Tests.DataLayerEF
@@ -27,13 +32,14 @@ namespace TORBETOR.CNext.Agent.Tests.DataLayerEF
 
     public class MigrationTests
     {
+        // The agent's own migrations configuration (internal to DataLayerEF).
+        private static DbMigrator Migrator() => new DbMigrator((DbMigrationsConfiguration)Activator.CreateInstance(
+            typeof(CNextAgentDbContext).Assembly.GetType("TORBETOR.CNext.Agent.DataLayerEF.Migrations.Configuration"), true));
+
         [Fact]
         public void UpdateFromNothing_AppliesEveryMigrationInOrder_AndEndsOnTheCurrentModel()
         {
-            // The agent's own migrations configuration (internal to DataLayerEF).
-            var configuration = (DbMigrationsConfiguration)Activator.CreateInstance(
-                typeof(CNextAgentDbContext).Assembly.GetType("TORBETOR.CNext.Agent.DataLayerEF.Migrations.Configuration"), true);
-            var migrator = new DbMigrator(configuration);
+            var migrator = Migrator();
             var ids = migrator.GetLocalMigrations().ToList();
 
             // No target: EF also checks that the last snapshot is the current model.
@@ -43,6 +49,19 @@ namespace TORBETOR.CNext.Agent.Tests.DataLayerEF
                 .Cast<Match>().Select(m => m.Groups[1].Value).ToList();
             Assert.Equal(26, ids.Count);
             Assert.Equal(ids, inserted);
+        }
+
+        [Fact]
+        public void JobTypeToStringDown_TurnsTheTextTypesBackIntoNumbers()
+        {
+            var migration = new JobTypeToString();
+            migration.Down();
+            var operations = (IEnumerable<MigrationOperation>)typeof(DbMigration).GetProperty("Operations", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(migration);
+
+            var sql = new SqlServerMigrationSqlGenerator().Generate(operations, "2008").Select(s => s.Sql).ToList();
+
+            var update = sql.IndexOf("UPDATE dbo.JobMonitoringMessage SET JobType = 1 WHERE JobTypeString = 'extraction'");
+            Assert.InRange(update, sql.FindIndex(s => s.Contains("'JobTypeString'")) + 1, sql.FindIndex(s => s.Contains("DROP COLUMN [JobTypeString]")) - 1);
         }
     }
 }

@@ -12,10 +12,10 @@ namespace TORBETOR.CNext.Agent.Tests.Jobs
     {
         private const string AccountId = CloudTests.AccountId;
 
-        private static object V0Job(string jobId, string correlationKey = "k") => new
+        private static object V0Job(string jobId, string correlationKey = "k", string application = "app") => new
         {
             JobId = jobId, CorrelationKey = correlationKey, JobType = "copy", CreationTimestamp = DateTimeOffset.Now, Progress = 0.5, Status = "InProgress",
-            ClientApplication = "app", ClientApplicationVersion = "1.0", ClientHostname = "host", Metadata = new { owner = "me" }
+            ClientApplication = application, ClientApplicationVersion = "1.0", ClientHostname = "host", Metadata = new { owner = "me" }
         };
 
         [Fact]
@@ -47,6 +47,7 @@ namespace TORBETOR.CNext.Agent.Tests.Jobs
             var (invalid, error) = Call(monitoring, "monitoring/jobs", new { JobId = "44" });
             Assert.Equal((400, "invalid_request"), (invalid, (string)error["code"]));
             Assert.Contains("jobType", error["statusDetails"].Select(d => (string)d["description"]).First());
+            Assert.Equal(400, Call(monitoring, "monitoring/jobs", V0Job("46", application: "cnxta")).Status);
 
             using (var data = Data())
             {
@@ -75,10 +76,12 @@ namespace TORBETOR.CNext.Agent.Tests.Jobs
             var (created, notification) = Call(proxy, "notifications", new { Id = Guid.NewGuid(), Type = "Warning", Title = "t", Message = "m",
                 SourceApplication = "app", CreationTime = DateTimeOffset.Now });
             Assert.Equal((201, "t", AccountId), (created, (string)notification["title"], (string)notification["accountId"]));
+            var (bare, noHops) = Call(proxy, "jobs", new { Id = Guid.NewGuid(), Scope = "Subset", Type = "copy", Fields = new { name = "n", empty = new { } } });
+            Assert.Equal((201, "n", "cnxta"), (bare, (string)noHops["fields"]["name"], (string)noHops["hops"].Single()["name"]));
 
             using (var data = Data())
             {
-                Assert.Equal(AccountId, data.MessageRepository.Get().Single().AccountId);
+                Assert.All(data.MessageRepository.Get(), m => Assert.Equal(AccountId, m.AccountId));
                 Assert.Equal(AccountId, data.NotificationRepository.Get().Single().AccountId);
             }
         }

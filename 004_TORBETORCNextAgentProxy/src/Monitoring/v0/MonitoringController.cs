@@ -152,8 +152,10 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v0
         /// </summary>
         private static Guid Hash(string value)
         {
-            var hasher = MD5.Create();
-            return new Guid(hasher.ComputeHash(Encoding.UTF8.GetBytes(value)));
+            using (var hasher = MD5.Create())
+            {
+                return new Guid(hasher.ComputeHash(Encoding.UTF8.GetBytes(value)));
+            }
         }
     }
 }

@@ -17,8 +17,12 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v1
                 validationResult.AddError(new ValidationError("The name cnxta is reserved."));
             }
 
-            // Names must not contain '.'; a null Name is not checked before this call.
-            if(hopRequest.Name.Contains('.'))
+            // A name is required and must not contain '.'.
+            if (string.IsNullOrWhiteSpace(hopRequest.Name))
+            {
+                validationResult.AddError(new ValidationError(string.Format(Properties.Resources.MustSetField, "hop name")));
+            }
+            else if(hopRequest.Name.Contains('.'))
             {
                 validationResult.AddError(new ValidationError("A hop name must not contains '.'."));
             }

@@ -79,12 +79,12 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v1
 
         /// <summary>
         /// Copies the first hop's Name into its Details under "name" unless that key is already
-        /// present, so an explicit value is never overwritten. An empty sequence is a no-op.
-        /// hopRequests must not be null, and the first hop's Details must not be null.
+        /// present, so an explicit value is never overwritten. A null or empty sequence is a no-op.
+        /// The first hop's Details must not be null.
         /// </summary>
         public static void FillHops0NameIfNeeded(IEnumerable<HopRequest> hopRequests)
         {
-            var hop0Request = hopRequests.FirstOrDefault();
+            var hop0Request = hopRequests?.FirstOrDefault();
 
             if (hop0Request != null)
             {

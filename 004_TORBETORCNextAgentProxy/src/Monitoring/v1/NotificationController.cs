@@ -135,7 +135,7 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v1
     /// The Type value is serialized as "type" to match the name of the request's Type field.
     /// </summary>
     [HalJsonType(Type = "Notification")]
-    [HalJsonLink(Link = "jobs", Name = "self")]
+    [HalJsonLink(Link = "notifications", Name = "self")]
     [DataContract]
     public class NotificationResponse : HalJsonModel
     {
@@ -209,7 +209,8 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v1
         /// <summary>
         /// Folds fields into the hash by multiplying by 397 and XOR-ing the next value. unchecked
         /// lets overflow wrap instead of throwing. For example, an Id hash of 1 and a
-        /// NotificationType of 2 give 1*397 ^ 2 = 399. A null reference field contributes 0.
+        /// NotificationType of 2 give 1*397 ^ 2 = 399. A null reference field contributes 0, and a
+        /// list its count, so lists that DeepEquals finds equal hash alike.
         /// </summary>
         public override int GetHashCode()
         {
@@ -225,9 +226,9 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v1
                 hashCode = (hashCode*397) ^ (SourceObjectType != null ? SourceObjectType.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ (SourceObjectId != null ? SourceObjectId.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ (SourceObjectName != null ? SourceObjectName.GetHashCode() : 0);
-                hashCode = (hashCode*397) ^ (TargetedUsers != null ? TargetedUsers.GetHashCode() : 0);
-                hashCode = (hashCode*397) ^ (TargetedGroups != null ? TargetedGroups.GetHashCode() : 0);
-                hashCode = (hashCode*397) ^ (AvailableActions != null ? AvailableActions.GetHashCode() : 0);
+                hashCode = (hashCode*397) ^ (TargetedUsers != null ? TargetedUsers.Count : 0);
+                hashCode = (hashCode*397) ^ (TargetedGroups != null ? TargetedGroups.Count : 0);
+                hashCode = (hashCode*397) ^ (AvailableActions != null ? AvailableActions.Count : 0);
                 hashCode = (hashCode*397) ^ (DetailedMessage != null ? DetailedMessage.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ AllowHtml.GetHashCode();
                 hashCode = (hashCode*397) ^ (AccountId != null ? AccountId.GetHashCode() : 0);
