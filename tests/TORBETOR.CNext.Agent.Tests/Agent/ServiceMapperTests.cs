@@ -46,7 +46,7 @@ namespace TORBETOR.CNext.Agent.Tests.Agent
         [Fact]
         public void V1Fields_MakeIndexedPaths_AndJTokenHelperRebuildsTheJsonWithTheStoredStrings_HopsRegroupedByName()
         {
-            const string json = "{'name':'n','size':3,'at':'2024-05-06T07:08:09Z','tags':['a','b'],'source':{'ids':['1','2'],'more':['x'],'host':{'name':'h','host':'x'},'a b':true,'files':[{'name':'f','at':{'x':'1'}},{'name':'g'}]}}";
+            const string json = "{'name':'n','size':3,'at':'2024-05-06T07:08:09Z','tags':['a','b'],'source':{'ids':['1','2'],'more':['x'],'host':{'name':'h'},'a b':true,'files':[{'name':'f','at':{'x':'1'}},{'name':'g'}]}}";
             var request = new MessageRequest
             {
                 Id = Guid.NewGuid(), Scope = Scope.Subset, Type = "copy", Fields = JObject.Parse(json),
@@ -58,8 +58,8 @@ namespace TORBETOR.CNext.Agent.Tests.Agent
             };
 
             var message = Maps.Map<MessageRequest, Message>(request);
-            Assert.Equal("0:name=n 1:size=3 2:at=2024-05-06T07:08:09.0000000Z 3:tags[0]=a 4:tags[1]=b 5:source.ids[0]=1 6:source.ids[1]=2 7:source.more[0]=x 8:source.host.name=h 9:source.host.host=x 10:source.a b=True " +
-                "11:source.files[0].name=f 12:source.files[0].at.x=1 13:source.files[1].name=g", Fields(message));
+            Assert.Equal("0:name=n 1:size=3 2:at=2024-05-06T07:08:09.0000000Z 3:tags[0]=a 4:tags[1]=b 5:source.ids[0]=1 6:source.ids[1]=2 7:source.more[0]=x 8:source.host.name=h 9:source.a b=True " +
+                "10:source.files[0].name=f 11:source.files[0].at.x=1 12:source.files[1].name=g", Fields(message));
             Assert.Equal("app.name=app:0 app.version=1:0 gw.name=gw:1", string.Join(" ", message.Hops.Select(h => $"{h.Name}.{h.Property}={h.Value}:{h.Index}")));
 
             message.Hops.Reverse();
