@@ -91,7 +91,7 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v0
             {
                 validationResult.AddError(new ValidationError(string.Format(Resources.StringMustBeBetween, "clientApplication", 1, 1024)));
             }
-            else if (job.ClientApplication == "cnxta")
+            else if (job.ClientApplication == Domain.HopHelper.HopName)
             {
                 // The application names its hop, and "cnxta" is this agent's own hop, as in v1.
                 validationResult.AddError(new ValidationError("The name cnxta is reserved."));
