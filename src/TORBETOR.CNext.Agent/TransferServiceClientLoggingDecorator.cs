@@ -48,10 +48,10 @@ namespace TORBETOR.CNext.Agent
             return _transferServiceClient.GetProtocols(correlationId);
         }
 
-        public Common.TransferService.Client.Transfer.TransferResponse PostTransfer(Common.TransferService.Client.Transfer.TransferPostRequest transferPostRequestRequest, string correlationId = null)
+        public Common.TransferService.Client.Transfer.TransferResponse PostTransfer(Common.TransferService.Client.Transfer.TransferPostRequest transferPostRequest, string correlationId = null)
         {
             _log.Debug($"Post Transfer - correlationId: {correlationId}");
-            return _transferServiceClient.PostTransfer(transferPostRequestRequest, correlationId);
+            return _transferServiceClient.PostTransfer(transferPostRequest, correlationId);
         }
 
         public Common.TransferService.Client.TransferJob.TransferJobResponse GetTransferJob(int jobId, string correlationId = null)
