@@ -13,7 +13,7 @@ namespace TORBETOR.CNext.Agent.Mapper
     /// </summary>
     public class JTokenHelper
     {
-        private const string RegexTabPattern = @"^[a-zA-Z]+[a-zA-Z0-9]*\[[0-9]+\]$";
+        private const string IndexedNamePattern = @"^[a-zA-Z]+[a-zA-Z0-9]*\[[0-9]+\]$";
 
 
         public static void AddPropertyWithJTokenValue(JToken jToken, string path, JToken value)
@@ -22,15 +22,15 @@ namespace TORBETOR.CNext.Agent.Mapper
             // An indexed name before the end of the path, such as "files[0]" in "files[0].name",
             // is an item of an array of objects: the item is created when missing, and the rest of
             // the path goes into it.
-            var indexedName = Array.FindIndex(propertyNamesToSearch, x => Regex.IsMatch(x, RegexTabPattern));
-            if (indexedName >= 0 && indexedName < propertyNamesToSearch.Length - 1)
+            var indexedNamePosition = Array.FindIndex(propertyNamesToSearch, x => Regex.IsMatch(x, IndexedNamePattern));
+            if (indexedNamePosition >= 0 && indexedNamePosition < propertyNamesToSearch.Length - 1)
             {
-                var itemPath = string.Join(".", propertyNamesToSearch.Take(indexedName + 1));
+                var itemPath = string.Join(".", propertyNamesToSearch.Take(indexedNamePosition + 1));
                 if (jToken.SelectToken(itemPath) == null)
                 {
                     AddPropertyWithJTokenValue(jToken, itemPath, new JObject());
                 }
-                AddPropertyWithJTokenValue(jToken.SelectToken(itemPath), string.Join(".", propertyNamesToSearch.Skip(indexedName + 1)), value);
+                AddPropertyWithJTokenValue(jToken.SelectToken(itemPath), string.Join(".", propertyNamesToSearch.Skip(indexedNamePosition + 1)), value);
                 return;
             }
             var arrayPropertyNames = GetArrayPropertyNames(propertyNamesToSearch);
@@ -39,7 +39,7 @@ namespace TORBETOR.CNext.Agent.Mapper
                 propertyNamesToSearch = RemoveArrayPartOfName(propertyNamesToSearch);
             }
 
-            var nonExistingInPathProperties = GetNonExistingPropertyNamesAndRemoveEmptyOne(jToken, propertyNamesToSearch);
+            var nonExistingInPathProperties = GetNonExistingPropertyNames(jToken, propertyNamesToSearch);
 
             var lastExistingToken = GetLastExistingTokensInPath(jToken, propertyNamesToSearch, nonExistingInPathProperties);
 
@@ -81,13 +81,13 @@ namespace TORBETOR.CNext.Agent.Mapper
         {
             // Only names matching the pattern lose their bracket suffix, so "items[2]" becomes
             // "items" and "a[b]" stays as is.
-            return propertyNamesToSearch.Select(x => Regex.IsMatch(x, RegexTabPattern) ? x.Substring(0, x.LastIndexOf("[", StringComparison.Ordinal)) : x).ToArray();
+            return propertyNamesToSearch.Select(x => Regex.IsMatch(x, IndexedNamePattern) ? x.Substring(0, x.LastIndexOf("[", StringComparison.Ordinal)) : x).ToArray();
         }
         private static string[] GetArrayPropertyNames(IEnumerable<string> propertyNamesToSearch)
         {
-            return RemoveArrayPartOfName(propertyNamesToSearch.Where(x => Regex.IsMatch(x, RegexTabPattern)));
+            return RemoveArrayPartOfName(propertyNamesToSearch.Where(x => Regex.IsMatch(x, IndexedNamePattern)));
         }
-        private static string[] GetNonExistingPropertyNamesAndRemoveEmptyOne(JToken jObject, IEnumerable<string> propertyNamesToSearch)
+        private static string[] GetNonExistingPropertyNames(JToken jObject, IEnumerable<string> propertyNamesToSearch)
         {
             var nonExistingPropertyNames = new List<string>();
             var existingPropertyNames = new List<string>();
