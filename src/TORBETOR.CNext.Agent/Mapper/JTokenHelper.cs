@@ -133,7 +133,7 @@ namespace TORBETOR.CNext.Agent.Mapper
             // one below it in a new JObject.
             for (var i = properties.Count - 1; i >= 0; i--)
             {
-                var valueForThisLayer = i == properties.Count - 1 ? (object)jToken : secondLayer;
+                var valueForThisLayer = i == properties.Count - 1 ? jToken : secondLayer;
                 secondLayer = CreateOrAddPropertyAsValue(properties[i], valueForThisLayer);
             }
 
