@@ -1,7 +1,7 @@
 namespace TORBETOR.CNext.Agent
 {
     using BusMessage.Interfaces;
-    using global::TORBETOR.CNext.Agent.IoTClient;
+    using IoTClient;
     using Logging;
     using Properties;
 

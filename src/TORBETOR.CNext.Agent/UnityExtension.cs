@@ -69,8 +69,8 @@ namespace TORBETOR.CNext.Agent
             // without a lifetime manager follow Unity's default and build a new instance on every
             // resolve.
             Container.RegisterType<IShadowContainer, ShadowContainer>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<TORBETOR.CNext.Agent.Proxy.Monitoring.IMessageManager<TORBETOR.CNext.Agent.Domain.Message>, TORBETOR.CNext.Agent.Proxy.Monitoring.MessageManager>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<TORBETOR.CNext.Agent.Proxy.Monitoring.IMessageManager<TORBETOR.CNext.Agent.Domain.Notification>, TORBETOR.CNext.Agent.Proxy.Monitoring.NotificationManager>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IMessageManager<Domain.Message>, MessageManager>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IMessageManager<Domain.Notification>, NotificationManager>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IParameters, Parameters>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IIotClient, IoTClient.IoTClient>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IMqttOverWebSocketConnection, MqttOverWebSocketConnectionWrapper>(new ContainerControlledLifetimeManager());
@@ -99,7 +99,7 @@ namespace TORBETOR.CNext.Agent
                 new ContainerControlledLifetimeManager(),
                 new InjectionConstructor(new ResolvedParameter<ITransferServiceClient>("withoutLogging"), new ResolvedParameter<ILoggerProvider>()));
             Container.RegisterType<TORBETOR.Monitoring.Common.Action.Client.IWebApiClient, TORBETOR.Monitoring.Common.Action.Client.WebApiClient>();
-            Container.RegisterType<TORBETOR.Monitoring.Common.Action.Client.IMonitoringCommonActionClient, TORBETOR.Monitoring.Common.Action.Client.MonitoringCommonActionClient>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IMonitoringCommonActionClient, MonitoringCommonActionClient>(new ContainerControlledLifetimeManager());
             // Receivers are registered by name. Unity's ResolveAll returns only named
             // registrations, so each receiver needs a distinct non-empty name. Registering a name
             // a second time replaces the earlier receiver.
@@ -111,10 +111,10 @@ namespace TORBETOR.CNext.Agent
             Container.RegisterType<IMessageSenderFactory, MessageSenderFactory>(new ContainerControlledLifetimeManager());
             // These names repeat the receiver keys, but they belong to a different interface, so
             // they do not collide with the receivers.
-            Container.RegisterType<TORBETOR.CNext.Agent.BusMessage.Interfaces.IMessageSender, AccountMessageSender>("account");
-            Container.RegisterType<TORBETOR.CNext.Agent.BusMessage.Interfaces.IMessageSender, LinkMessageSender>("link");
-            Container.RegisterType<TORBETOR.CNext.Agent.BusMessage.Interfaces.IMessageSender, HeartbeatMessageSender>("heartbeat");
-            Container.RegisterType<TORBETOR.CNext.Agent.BusMessage.Interfaces.IMessageSender, LocationsMessageSender>("locations");
+            Container.RegisterType<IMessageSender, AccountMessageSender>("account");
+            Container.RegisterType<IMessageSender, LinkMessageSender>("link");
+            Container.RegisterType<IMessageSender, HeartbeatMessageSender>("heartbeat");
+            Container.RegisterType<IMessageSender, LocationsMessageSender>("locations");
             Container.RegisterType<IMonitoringMessageSender<Domain.Message>, JobMonitoringMessageSender>();
             Container.RegisterType<IMonitoringMessageSender<Domain.Notification>, NotificationMonitoringMessageSender>();
             Container.RegisterType<ILicenseValidation, XSecureLicenseValidation>();
@@ -130,7 +130,7 @@ namespace TORBETOR.CNext.Agent
             // The certificate store gets fixed constructor values: this machine's name, the
             // certificate friendly name and AppId. Changing any of them changes which store entry
             // it works with.
-            Container.RegisterType<TORBETOR.Utility.ICertificateStore, TORBETOR.Utility.CertificateStore>(new InjectionConstructor(Environment.MachineName,
+            Container.RegisterType<ICertificateStore, CertificateStore>(new InjectionConstructor(Environment.MachineName,
                 CertificateFriendlyName,
                 AppId));
 

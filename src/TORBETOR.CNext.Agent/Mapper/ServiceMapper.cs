@@ -248,10 +248,10 @@ namespace TORBETOR.CNext.Agent.Mapper
         /// <summary>
         /// Same regrouping as BuildHopsResponseForV1, but producing the bus message hop type.
         /// </summary>
-        private static List<global::TORBETOR.CNext.Agent.BusMessage.Model.Hop> BuildHopsResponseForBusMessage(IEnumerable<Hop> hops)
+        private static List<BusMessage.Model.Hop> BuildHopsResponseForBusMessage(IEnumerable<Hop> hops)
         {
             return hops.OrderBy(x => x.Index).GroupBy(x => new { x.Index, x.Name }).Select(hopsByName =>
-              new global::TORBETOR.CNext.Agent.BusMessage.Model.Hop
+              new BusMessage.Model.Hop
               {
                   Name = hopsByName.Key.Name,
                   Details = hopsByName.ToDictionary(hop => hop.Property, hop => hop.Value)

@@ -37,8 +37,8 @@ namespace TORBETOR.CNext.Agent.RestApi
         private readonly IParameters _parameters;
         private readonly IIotClient _client;
         private readonly IMessageDispatcher _messageDispatcher;
-        private readonly IMessageManager<TORBETOR.CNext.Agent.Domain.Message> _messageManager;
-        private readonly IMessageManager<TORBETOR.CNext.Agent.Domain.Notification> _notificationMessageManager;
+        private readonly IMessageManager<Domain.Message> _messageManager;
+        private readonly IMessageManager<Domain.Notification> _notificationMessageManager;
         private readonly IMediaLocationServiceClient _mediaLocationServiceClient;
         private readonly IHeartbeatMessageProcessor _heartbeatMessageProcessor;
         private readonly ITransferServiceClient _transferServiceClient;
