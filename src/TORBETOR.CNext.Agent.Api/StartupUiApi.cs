@@ -15,7 +15,7 @@ namespace TORBETOR.CNext.Agent.Api
     using Utility.Validation;
     using MQTTnet.Exceptions;
     using Newtonsoft.Json;
-    using Agent = CNext.Agent.Api.Properties.Resources;
+    using CNext.Agent.Api.Properties;
 
     /// <summary>
     /// Web API startup mapping library and remote-service exceptions to uniform Error responses.
@@ -51,7 +51,7 @@ namespace TORBETOR.CNext.Agent.Api
                     if (errorCode == AgentApiErrorCode.service_unavailable)
                     {
                         return new Error(errorCode,
-                            string.Format(Agent.ExternServiceUnavailable, "Media Location Service"),
+                            string.Format(Resources.ExternServiceUnavailable, "Media Location Service"),
                             statusDetails);
                     }
 
@@ -66,7 +66,7 @@ namespace TORBETOR.CNext.Agent.Api
 
                     if (errorCode == AgentApiErrorCode.service_unavailable)
                     {
-                        return new Error(errorCode, string.Format(Agent.ExternServiceUnavailable, "Transfer Service"), statusDetails);
+                        return new Error(errorCode, string.Format(Resources.ExternServiceUnavailable, "Transfer Service"), statusDetails);
                     }
 
                     return new Error(errorCode, exception.Description, statusDetails);
