@@ -47,16 +47,16 @@ namespace TORBETOR.CNext.Agent.Api
 
             // Splits at the first colon so passwords may contain colons. Example: "bob:a:b" gives
             // login "bob", password "a:b"; ":" gives empty login and password.
-            var indexOfColumn = decodedToken.IndexOf(':');
+            var indexOfColon = decodedToken.IndexOf(':');
 
-            if (indexOfColumn < 0)
+            if (indexOfColon < 0)
             {
                 throw new ControllerException(new Error(ErrorCode.invalid_request, Resources.IncorrectHeaderFormat));
             }
 
-            var login = decodedToken.Substring(0, indexOfColumn);
+            var login = decodedToken.Substring(0, indexOfColon);
 
-            var password = decodedToken.Substring(indexOfColumn + 1);
+            var password = decodedToken.Substring(indexOfColon + 1);
 
             return new User(login, password);
         }
