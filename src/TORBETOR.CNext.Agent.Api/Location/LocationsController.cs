@@ -492,7 +492,7 @@ namespace TORBETOR.CNext.Agent.Api.Location
         /// Import a JSON file with different volumes to import
         /// </summary>
         [Route("import")]
-        [System.Web.Http.HttpPost]
+        [HttpPost]
         public async Task<HttpResponseMessage> Import()
         {
             // Check if request contains multipart/form-data.
