@@ -763,9 +763,9 @@ namespace TORBETOR.CNext.Agent.Api.Location
                     endpoint.Capabilities = Capabilities.All;
                 }
 
-                // The hash code of an enum is its underlying value, so 0 means the policy was left
-                // at its default and is set to Enabled.
-                if (endpoint.OverwritePolicy.GetHashCode() == 0)
+                // An OverwritePolicy of 0 means the policy was left at its default and is set to
+                // Enabled.
+                if (endpoint.OverwritePolicy == 0)
                 {
                     endpoint.OverwritePolicy = OverwritePolicies.Enabled;
                 }
