@@ -46,7 +46,7 @@ namespace TORBETOR.CNext.Agent.BusMessage.Sender
                 Id = account.AccountId,
                 DisplayName = account.DisplayName,
                 EndDateValidity = account.EndDateValidity,
-                IsProperlyLicensed = Convert.ToBoolean(account.IsProperlyLicensed)
+                IsProperlyLicensed = account.IsProperlyLicensed
             };
 
             WaitHandle.Set();
