@@ -111,8 +111,8 @@ namespace TORBETOR.CNext.Agent.BusMessage
                 throw new Exception("Message from the cloud is empty");
             }
 
-            var tmp = JsonConvert.DeserializeObject<Message>(message);
-            return tmp.Id;
+            var commonMessage = JsonConvert.DeserializeObject<Message>(message);
+            return commonMessage.Id;
         }
 
         /// <summary>
