@@ -10,7 +10,7 @@ namespace TORBETOR.CNext.Agent.BusMessage.Model
     /// here too.
     /// </summary>
     [DataContract]
-    public class PutLocationsMessageRequest : TORBETOR.CNext.Agent.BusMessage.Model.AccountMessageRequest
+    public class PutLocationsMessageRequest : AccountMessageRequest
     {
         [DataMember]
         public DateTimeOffset LastSyncDate { get; set; }
