@@ -10,6 +10,6 @@ namespace TORBETOR.CNext.Agent.BusMessage.Interfaces
         /// <summary>
         /// Called with the "linkResponse" body; unlink replies only signal success.
         /// </summary>
-        void LinkAccount(LinkMessageResponse account);
+        void LinkAccount(LinkMessageResponse linkMessageResponse);
     }
 }

@@ -7,6 +7,6 @@ namespace TORBETOR.CNext.Agent.BusMessage.Interfaces
         /// <summary>
         /// T is the type of each monitoring entry in the batch.
         /// </summary>
-        void SendMonitoringMessages(List<T> jobMonitoringMessages);
+        void SendMonitoringMessages(List<T> monitoringMessages);
     }
 }
