@@ -49,9 +49,9 @@ namespace TORBETOR.Monitoring.Common.Action.Client
             {
                 return func(_webApiClient).Result;
             }
-            catch (AggregateException ak)
+            catch (AggregateException aggregateException)
             {
-                throw Status.ManageAggregateException(ak);
+                throw Status.ManageAggregateException(aggregateException);
             }
         }
 

@@ -51,7 +51,7 @@ namespace TORBETOR.Monitoring.Common.Action.Client
         {
             // Any other exception becomes unhandled_exception with its message and a fresh detail
             // list.
-            if (!(exception is MonitoringCommonActionException cameptiveException))
+            if (!(exception is MonitoringCommonActionException actionException))
             {
                 return new Status
                 {
@@ -61,28 +61,28 @@ namespace TORBETOR.Monitoring.Common.Action.Client
                 };
             }
             var code = StatusCode.unhandled_exception;
-            if (!string.IsNullOrEmpty(cameptiveException.Code))
+            if (!string.IsNullOrEmpty(actionException.Code))
             {
                 // If the code text is not a StatusCode name, TryParse sets code to default, which
                 // is unhandled_exception, the first member.
-                Enum.TryParse(cameptiveException.Code, out code);
+                Enum.TryParse(actionException.Code, out code);
             }
             return new Status
             {
                 Code = code,
-                Description = cameptiveException.Description,
-                StatusDetails = cameptiveException.StatusDetails ?? new List<StatusDetail>()
+                Description = actionException.Description,
+                StatusDetails = actionException.StatusDetails ?? new List<StatusDetail>()
             };
         }
 
         private static StatusDetail BuildStatusDetailsFromInnerException(Exception exception)
         {
-            if (exception is MonitoringCommonActionException cameptiveException)
+            if (exception is MonitoringCommonActionException actionException)
             {
                 return new StatusDetail
                 {
-                    Code = cameptiveException.Code,
-                    Description = cameptiveException.Description,
+                    Code = actionException.Code,
+                    Description = actionException.Description,
                     Level = Level.Error
                 };
             }
