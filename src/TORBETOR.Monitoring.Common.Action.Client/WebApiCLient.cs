@@ -109,7 +109,7 @@ namespace TORBETOR.Monitoring.Common.Action.Client
             return new Status
             {
                 Code = StatusCode.service_unavailable,
-                Description = string.IsNullOrEmpty(extraInfo) ? "The CTS service is unavailable" : $"{"The CTS service is unavailable"} ({extraInfo})"
+                Description = string.IsNullOrEmpty(extraInfo) ? "The CTS service is unavailable" : $"The CTS service is unavailable ({extraInfo})"
             };
         }
 
