@@ -34,7 +34,7 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v1
         {
             // Taken once on arrival, before validation and the venue lookup, and passed to
             // BuildDefaultHops, so every default hop added for this request gets the same time.
-            var currentToDate = DateTimeOffset.Now;
+            var requestReceivedTime = DateTimeOffset.Now;
             _jobMonitoringRequestValidator.Validate(messageRequest).EnsureIsValid();
 
             // Must run before the mapping below so that a "name" copied into the first hop's
@@ -60,7 +60,7 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v1
                     throw new ControllerException(new Error(ErrorCode.internal_server_error, string.Format(Properties.Resources.NoAccountToPostJob, activeVenue.Name)));
                 }
 
-                message.Hops = HopHelper.BuildDefaultHops(message.Hops, activeVenue, currentToDate);
+                message.Hops = HopHelper.BuildDefaultHops(message.Hops, activeVenue, requestReceivedTime);
                 message.Account = activeVenue.Account;
 
                 unitOfWork.MessageRepository.Add(message);
