@@ -12,7 +12,7 @@ namespace TORBETOR.CNext.Agent.Proxy.Monitoring.v1
             var validationResult = new ValidationResult();
 
             // "cnxta" is reserved; the check is case-sensitive, so "CNXTA" is not rejected here.
-            if (hopRequest.Name == "cnxta")
+            if (hopRequest.Name == Domain.HopHelper.HopName)
             {
                 validationResult.AddError(new ValidationError("The name cnxta is reserved."));
             }
