@@ -34,10 +34,10 @@ namespace TORBETOR.CNext.Agent.Domain
         [StringLength(200, MinimumLength = 1)]
         public string Property { get; set; }
 
+        public string Value { get; set; }
         /// <summary>
         /// Index orders stops along the trail; it is not part of the key.
         /// </summary>
-        public string Value { get; set; }
         public int Index { get; set; }
     }
 }
