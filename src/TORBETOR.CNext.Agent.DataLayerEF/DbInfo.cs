@@ -11,7 +11,7 @@ namespace TORBETOR.CNext.Agent.DataLayerEF
         /// Reads the collation and compatibility level of the database this context is connected
         /// to. First throws if no row matches.
         /// </summary>
-        public static DbInfo GeDbInfo(System.Data.Entity.DbContext context)
+        public static DbInfo GetDbInfo(System.Data.Entity.DbContext context)
         {
 	        var enumerable = context.Database.SqlQuery<DbInfo>(
                     "SELECT collation_name as CollationName, compatibility_level as CompatibilityLevel FROM sys.databases WHERE name = @p0", context.Database.Connection.Database);

@@ -11,7 +11,7 @@ namespace TORBETOR.CNext.Agent.DataLayerEF
 		/// </summary>
 		public static void Apply(CNextAgentDbContext context)
 		{
-            var dbInfo = DbInfo.GeDbInfo(context);
+            var dbInfo = DbInfo.GetDbInfo(context);
             SetCompatibilityLevelTo100(context, dbInfo.CompatibilityLevel);
             SetCollationToSQL_Latin1_General_CP1_CI_AS(context, dbInfo.CollationName);
 		}
