@@ -13,10 +13,8 @@ namespace TORBETOR.CNext.Agent.DataLayerEF
         /// </summary>
         public static DbInfo GetDbInfo(System.Data.Entity.DbContext context)
         {
-	        var enumerable = context.Database.SqlQuery<DbInfo>(
-                    "SELECT collation_name as CollationName, compatibility_level as CompatibilityLevel FROM sys.databases WHERE name = @p0", context.Database.Connection.Database);
-
-             return enumerable.First();
+	        return context.Database.SqlQuery<DbInfo>(
+                    "SELECT collation_name as CollationName, compatibility_level as CompatibilityLevel FROM sys.databases WHERE name = @p0", context.Database.Connection.Database).First();
         }
     }
 }
