@@ -40,8 +40,8 @@ namespace TORBETOR.CNext.Agent.DataLayerEF.Repository
         {
             // Ids are quoted, as in '5','9', and SQL Server converts them to the Id column type.
             // Expects a non-empty collection.
-            string sequenceNumbers = String.Join(",", sentMessages.Select(msg => $"'{msg.Id}'"));
-            string condition = "WHERE Id in (" + sequenceNumbers + ")";
+            string ids = String.Join(",", sentMessages.Select(msg => $"'{msg.Id}'"));
+            string condition = "WHERE Id in (" + ids + ")";
 
             var deleteRequest = "DELETE from Notification " + condition;
 
